@@ -23,8 +23,6 @@ using SpecialFolder = System.Environment.SpecialFolder;
 using DataFormats = System.Windows.DataFormats;
 using Point = System.Windows.Point;
 
-namespace ETS_MODS_Manager
-{
     internal sealed partial class MainWindow : Window
     {
         /// <summary>
@@ -720,4 +718,3 @@ namespace ETS_MODS_Manager
             combo.Template = controlTemplate;
         }
     }
-}

@@ -22,8 +22,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using WinForms = System.Windows.Forms;
 
-namespace MivoRia
-{
     internal sealed partial class MainWindow : Window
     {
         /// <summary>
@@ -677,4 +675,3 @@ namespace MivoRia
             return template;
         }
     }
-}

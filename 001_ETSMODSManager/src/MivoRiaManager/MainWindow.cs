@@ -1,7 +1,5 @@
 #pragma warning disable 1591
 
-namespace MivoRiaManager
-{
     using System;
     using System.Globalization;
     using System.Windows;
@@ -208,4 +206,3 @@ namespace MivoRiaManager
             return false;
         }
     }
-}
