@@ -511,7 +511,7 @@ internal sealed partial class MainWindow : System.Windows.Window
             }
             else if (currentGameStatusKey == "waiting")
             {
-                footerStatus = turkish ? "Eklenti olmadan çalışıyor" : "Running without plugin";
+                footerStatus = turkish ? "Oyun açık" : "Game running";
                 footerVehicle = currentGameName;
                 dotBrush = statusBrushWaiting;
             }
@@ -563,7 +563,7 @@ internal sealed partial class MainWindow : System.Windows.Window
             overviewNoGamePanel.Visibility = Visibility.Collapsed;
             string status = currentGameStatusKey == "driving"
                 ? (turkish ? "Sürüşte" : "Driving")
-                : currentGameStatusKey == "pluginMissing" || currentGameStatusKey == "waiting"
+                : currentGameStatusKey == "pluginMissing"
                     ? (turkish ? "Eklenti olmadan çalışıyor" : "Running without plugin")
                     : currentGameStatusKey == "waiting" ? (turkish ? "Oyun açık" : "Game running") : (turkish ? "Hazır" : "Ready");
             overviewStatusText.Text = "●  " + status + " · " + currentGameName;

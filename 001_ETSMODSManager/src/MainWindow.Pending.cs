@@ -11,10 +11,6 @@ internal sealed partial class MainWindow : Window
     private void BuildCheatPages(Grid root) { throw new NotImplementedException("issue 8"); }
     private static string GetEts2DocumentsRoot() { throw new NotImplementedException("issue 8"); }
 
-    private string ReadPluginVersion(string installJsonPath) { throw new NotImplementedException("issue 5"); }
-    private void InstallPluginForGame(GameInstallEntry entry) { throw new NotImplementedException("issue 5"); }
-    private void ShowPluginVersionsDialog(GameInstallEntry entry, bool installed, string version, string dllPath) { throw new NotImplementedException("issue 5"); }
-
     private void AddSoundBanks() { throw new NotImplementedException("issue 6"); }
     private void ShowBankEventsDialog(SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
     private void OpenBankInFolder(SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
