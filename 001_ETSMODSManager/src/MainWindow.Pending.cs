@@ -10,15 +10,4 @@ internal sealed partial class MainWindow : Window
 
     private void BuildCheatPages(Grid root) { throw new NotImplementedException("issue 8"); }
     private static string GetEts2DocumentsRoot() { throw new NotImplementedException("issue 8"); }
-
-    private void AddSoundBanks() { throw new NotImplementedException("issue 6"); }
-    private void ShowBankEventsDialog(SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
-    private void OpenBankInFolder(SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
-    private void DeleteSoundBank(SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
-    private void ShowBankTruckMenu(Button anchor, SoundBankInfo bank) { throw new NotImplementedException("issue 6"); }
-
-    private TruckSoundProfile GetOrCreateTruck(string id, string name) { throw new NotImplementedException("issue 7"); }
-    private static string MakeTruckFriendlyName(string vehicleId) { throw new NotImplementedException("issue 7"); }
-    private void RenderTruckProfiles() { throw new NotImplementedException("issue 7"); }
-    private void AddTruckProfile() { throw new NotImplementedException("issue 7"); }
 }
