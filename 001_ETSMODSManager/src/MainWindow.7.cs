@@ -241,7 +241,7 @@ internal sealed partial class MainWindow : Window
         };
     }
 
-    private static Grid CreatePreferenceSwitchRow(TextBlock title, TextBlock description, ToggleButton toggle)
+    private static Grid CreatePreferenceSwitchRow(TextBlock title, TextBlock description, FrameworkElement toggle)
     {
         Grid row = new Grid { Height = 58 };
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });

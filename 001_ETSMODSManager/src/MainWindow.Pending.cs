@@ -4,13 +4,6 @@ using System.Windows.Controls;
 
 internal sealed partial class MainWindow : Window
 {
-    private UIElement moneyContent;
-    private UIElement levelContent;
-    private UIElement godModeContent;
-
-    private void BuildCheatPages(Grid root) { throw new NotImplementedException("issue 8"); }
-    private static string GetEts2DocumentsRoot() { throw new NotImplementedException("issue 8"); }
-
     private string ReadPluginVersion(string installJsonPath) { throw new NotImplementedException("issue 5"); }
     private void InstallPluginForGame(GameInstallEntry entry) { throw new NotImplementedException("issue 5"); }
     private void ShowPluginVersionsDialog(GameInstallEntry entry, bool installed, string version, string dllPath) { throw new NotImplementedException("issue 5"); }

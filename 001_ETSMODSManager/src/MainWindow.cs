@@ -324,4 +324,53 @@ internal sealed partial class MainWindow : DWindows.Window {
     /// </summary>
     [DllImport("dwmapi.dll")]
     private static extern int DwmFlush();
+
+    /// <summary>
+    /// access is a bitwise OR of PROCESS_ rights. Returns zero on failure, and then
+    /// Marshal.GetLastWin32Error tells why (5 is access denied). The handle must be closed with
+    /// CloseHandle.
+    /// </summary>
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern IntPtr OpenProcess(
+        uint access,
+        bool inheritHandle,
+        int processId);
+
+    /// <summary>
+    /// Describes the region that contains address and returns the number of bytes written to
+    /// buffer, zero past the last region. The struct layout is the 64-bit one, so this needs a
+    /// 64-bit process.
+    /// </summary>
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern IntPtr VirtualQueryEx(
+        IntPtr process,
+        IntPtr address,
+        out MemoryBasicInformation buffer,
+        IntPtr length);
+
+    /// <summary>
+    /// The byte array is pinned, so the bytes copied by the call land in it. Returns false when
+    /// any part of the range can't be read.
+    /// </summary>
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool ReadProcessMemory(
+        IntPtr process,
+        IntPtr address,
+        [Out] byte[] buffer,
+        IntPtr size,
+        out IntPtr bytesRead);
+
+    /// <summary>
+    /// The handle needs PROCESS_VM_WRITE and PROCESS_VM_OPERATION.
+    /// </summary>
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool WriteProcessMemory(
+        IntPtr process,
+        IntPtr address,
+        byte[] buffer,
+        IntPtr size,
+        out IntPtr bytesWritten);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool CloseHandle(IntPtr handle);
 }
