@@ -323,6 +323,9 @@ internal sealed partial class MainWindow : Window
     private void TransitionPage(UIElement element, bool visible)
     {
         if (element == null) return;
+        // A page that is already hidden stays hidden; fading it out would first show it over the
+        // page being opened.
+        if (!visible && element.Visibility == Visibility.Collapsed) return;
         // Each call bumps a per-element token. The fade's Completed handler captures the token it
         // started with and does nothing if a newer call has since run. For example, a hide (token
         // 3) followed quickly by a show (token 4) cannot collapse the page when the older fade
