@@ -139,44 +139,10 @@ internal sealed partial class MainWindow : Window
         stack.Children.Add(CreatePreferenceDivider(0, 0, 0, 0));
 
         // The same track, progress bar and slider as the fine-tuning sliders.
-        Grid sliderTrackHost = new Grid { Width = 245, Height = 28, VerticalAlignment = VerticalAlignment.Center, ClipToBounds = false };
-        Border sliderTrack = new Border
-        {
-            Height = 3,
-            HorizontalAlignment = HorizontalAlignment.Stretch,
-            VerticalAlignment = VerticalAlignment.Center,
-            Margin = new Thickness(9, 0, 9, 0),
-            Background = new SolidColorBrush(Color.FromRgb(54, 51, 57)),
-            CornerRadius = new CornerRadius(2),
-            IsHitTestVisible = false
-        };
-        Border sliderTrackProgress = new Border
-        {
-            Width = 0,
-            Height = 3,
-            HorizontalAlignment = HorizontalAlignment.Left,
-            VerticalAlignment = VerticalAlignment.Center,
-            Margin = new Thickness(9, 0, 0, 0),
-            Background = new SolidColorBrush(Color.FromRgb(161, 86, 204)),
-            CornerRadius = new CornerRadius(2),
-            IsHitTestVisible = false
-        };
-        sliderTrackHost.Children.Add(sliderTrack);
-        sliderTrackHost.Children.Add(sliderTrackProgress);
-        Slider slider = new Slider
-        {
-            Minimum = 0,
-            Maximum = 999999999,
-            Height = 28,
-            VerticalAlignment = VerticalAlignment.Center,
-            FocusVisualStyle = null,
-            Foreground = Brushes.Transparent,
-            Background = Brushes.Transparent,
-            IsMoveToPointEnabled = true,
-            Template = CreateFineSliderTemplate()
-        };
-        sliderTrackHost.Children.Add(slider);
-        EnableTrackJumpAndDrag(slider, sliderTrackHost);
+        Slider slider;
+        Action updateTrack;
+        Grid sliderTrackHost = CreateFineSliderHost(0, 999999999, out slider, out updateTrack);
+        sliderTrackHost.Width = 245;
         TextBox targetBox;
         Border targetField = CreateAmountField(out targetBox);
         targetField.Margin = new Thickness(12, 0, 0, 0);
@@ -189,11 +155,6 @@ internal sealed partial class MainWindow : Window
             targetControls));
         stack.Children.Add(CreatePreferenceDivider(0, 0, 0, 0));
 
-        Action updateTrack = delegate
-        {
-            // The 18 is the two 9-pixel track margins, as in AddFineSlider.
-            sliderTrackProgress.Width = Math.Max(0, sliderTrackHost.ActualWidth - 18) * (slider.Value - slider.Minimum) / (slider.Maximum - slider.Minimum);
-        };
         // The slider and the box follow each other. syncing stops the echo, so a typed "1.234" is
         // not rewritten to "1234" while the user types.
         bool syncing = false;
@@ -213,10 +174,6 @@ internal sealed partial class MainWindow : Window
             slider.Value = amount;
             syncing = false;
         };
-        // ActualWidth is 0 before layout, so the bar is recomputed once the host is loaded and on
-        // every resize.
-        sliderTrackHost.SizeChanged += delegate { updateTrack(); };
-        sliderTrackHost.Loaded += delegate { updateTrack(); };
 
         Button apply = CreatePageButton("Uygula", true);
         apply.HorizontalAlignment = HorizontalAlignment.Right;

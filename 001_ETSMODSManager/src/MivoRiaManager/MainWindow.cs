@@ -57,6 +57,49 @@
             Grid.SetColumn(value, 1);
             grid.Children.Add(value);
 
+            Slider slider;
+            Action updateTrack;
+            var sliderTrackHost = CreateFineSliderHost(minimum, maximum, out slider, out updateTrack);
+
+            // Stored values are in storage units and the slider shows them times
+            // storageMultiplier. The default divides by the multiplier so it lands on the minimum.
+            // Example: multiplier 1000, stored 0.25, slider 250, then clamped into
+            // minimum..maximum.
+            double stored = ReadFineNumber(section, key, minimum / storageMultiplier);
+            slider.Value = Math.Max(minimum, Math.Min(maximum, stored * storageMultiplier));
+            fineTuningSliders[FineKey(section, key)] = slider;
+            fineTuningValueLabels[FineKey(section, key)] = value;
+
+            Action update = delegate
+            {
+                value.Text = FormatFineSliderValue(slider.Value, unit, decimals);
+                // This is the inverse of the conversion above, so a slider at 250 with multiplier
+                // 1000 stores 0.25.
+                SetFineValue(section, key, slider.Value / storageMultiplier);
+                updateTrack();
+                // update() also runs during page build. While loadingFineTuning is set, the value
+                // is stored but no save is scheduled.
+                if (!loadingFineTuning) ScheduleFineTuningSave();
+            };
+
+            slider.ValueChanged += delegate { update(); };
+            // This fills the label and progress bar at once, because ValueChanged does not fire
+            // when the initial value equals the slider's default.
+            update();
+
+            Grid.SetColumn(sliderTrackHost, 2);
+            grid.Children.Add(sliderTrackHost);
+            host.Children.Add(grid);
+            host.Children.Add(new Border { Height = 1, Background = new SolidColorBrush(Color.FromRgb(48, 46, 46)) });
+        }
+
+        /// <summary>
+        /// The fine slider: a 3-pixel track, the progress bar over it and the slider on top, in a
+        /// 28-pixel host where a click jumps to the pointer. updateTrack sizes the progress bar to
+        /// the slider's value.
+        /// </summary>
+        private static Grid CreateFineSliderHost(double minimum, double maximum, out Slider slider, out Action updateTrack)
+        {
             var sliderTrackHost = new Grid { Height = 28, VerticalAlignment = VerticalAlignment.Center, ClipToBounds = false };
             var sliderTrack = new Border
             {
@@ -82,7 +125,7 @@
             sliderTrackHost.Children.Add(sliderTrack);
             sliderTrackHost.Children.Add(sliderTrackProgress);
 
-            var slider = new Slider
+            var created = new Slider
             {
                 Minimum = minimum,
                 Maximum = maximum,
@@ -96,53 +139,25 @@
             };
             // The slider is added last so it sits above the two borders. Those borders ignore hit
             // testing, so clicks reach the slider.
-            sliderTrackHost.Children.Add(slider);
-            EnableTrackJumpAndDrag(slider, sliderTrackHost);
+            sliderTrackHost.Children.Add(created);
+            EnableTrackJumpAndDrag(created, sliderTrackHost);
 
-            // Stored values are in storage units and the slider shows them times
-            // storageMultiplier. The default divides by the multiplier so it lands on the minimum.
-            // Example: multiplier 1000, stored 0.25, slider 250, then clamped into
-            // minimum..maximum.
-            double stored = ReadFineNumber(section, key, minimum / storageMultiplier);
-            slider.Value = Math.Max(minimum, Math.Min(maximum, stored * storageMultiplier));
-            fineTuningSliders[FineKey(section, key)] = slider;
-            fineTuningValueLabels[FineKey(section, key)] = value;
-
-            Action updateTrack = delegate
+            Action update = delegate
             {
-                double range = slider.Maximum - slider.Minimum;
+                double range = created.Maximum - created.Minimum;
                 // A zero or negative range yields 0 instead of dividing by zero.
-                double ratio = range <= 0 ? 0 : Math.Max(0, Math.Min(1, (slider.Value - slider.Minimum) / range));
+                double ratio = range <= 0 ? 0 : Math.Max(0, Math.Min(1, (created.Value - created.Minimum) / range));
                 // The 18 is the two 9-pixel track margins. Example: a host 245 wide at ratio 0.5
                 // gives a progress width of 113.5.
                 sliderTrackProgress.Width = Math.Max(0, sliderTrackHost.ActualWidth - 18) * ratio;
             };
-
-            Action update = delegate
-            {
-                value.Text = FormatFineSliderValue(slider.Value, unit, decimals);
-                // This is the inverse of the conversion above, so a slider at 250 with multiplier
-                // 1000 stores 0.25.
-                SetFineValue(section, key, slider.Value / storageMultiplier);
-                updateTrack();
-                // update() also runs during page build. While loadingFineTuning is set, the value
-                // is stored but no save is scheduled.
-                if (!loadingFineTuning) ScheduleFineTuningSave();
-            };
-
-            slider.ValueChanged += delegate { update(); };
             // ActualWidth is 0 before layout, so the bar is recomputed once the host is loaded and
             // on every resize.
-            sliderTrackHost.SizeChanged += delegate { updateTrack(); };
-            sliderTrackHost.Loaded += delegate { updateTrack(); };
-            // This fills the label and progress bar at once, because ValueChanged does not fire
-            // when the initial value equals the slider's default.
-            update();
-
-            Grid.SetColumn(sliderTrackHost, 2);
-            grid.Children.Add(sliderTrackHost);
-            host.Children.Add(grid);
-            host.Children.Add(new Border { Height = 1, Background = new SolidColorBrush(Color.FromRgb(48, 46, 46)) });
+            sliderTrackHost.SizeChanged += delegate { update(); };
+            sliderTrackHost.Loaded += delegate { update(); };
+            slider = created;
+            updateTrack = update;
+            return sliderTrackHost;
         }
 
         private static string FormatFineSliderValue(double value, string unit, int decimals)
