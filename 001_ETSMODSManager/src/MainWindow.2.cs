@@ -247,9 +247,12 @@ internal sealed partial class MainWindow : Window
                     // Removing any running animation first is required for the reduce-motion
                     // branch. An animated ScaleX outranks a locally set value, so assigning ScaleX
                     // would otherwise have no visible effect.
+                    // The shown value is read first: once the animation is removed, ScaleX drops
+                    // back to its base value.
+                    double shown = scale.ScaleX;
                     scale.BeginAnimation(ScaleTransform.ScaleXProperty, null);
                     if (!reduceMotion)
-                        scale.BeginAnimation(ScaleTransform.ScaleXProperty, new DoubleAnimation(scale.ScaleX, ratio, TimeSpan.FromMilliseconds(240)) { EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut } });
+                        scale.BeginAnimation(ScaleTransform.ScaleXProperty, new DoubleAnimation(shown, ratio, TimeSpan.FromMilliseconds(240)) { EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut } });
                     else
                         scale.ScaleX = ratio;
                 }

@@ -29,10 +29,10 @@ internal sealed partial class MainWindow : Window
         if (File.Exists(gameLog))
         {
             string text = File.ReadAllText(gameLog, Encoding.UTF8);
-            // Regex.Match returns the first occurrence, so the earliest "Set profile finished"
-            // entry in the log decides the profile.
-            Match match = Regex.Match(text, "Set profile finished:\\s*'([^']+)'", RegexOptions.IgnoreCase);
-            if (match.Success) profileName = match.Groups[1].Value;
+            // The last "Set profile finished" entry in the log decides the profile, so a switch
+            // to another profile during the session is followed.
+            MatchCollection matches = Regex.Matches(text, "Set profile finished:\\s*'([^']+)'", RegexOptions.IgnoreCase);
+            if (matches.Count > 0) profileName = matches[matches.Count - 1].Groups[1].Value;
         }
         if (string.IsNullOrWhiteSpace(profileName))
             throw new InvalidOperationException("Etkin ETS2 profili game.log.txt içinden belirlenemedi. Oyunu bir kez açıp profilinize girdikten sonra tekrar deneyin.");

@@ -74,8 +74,10 @@ internal sealed partial class MainWindow : Window {
         // The last column is 1.25 stars, wider for the longer label. The 1:1:1:1.25 ratio is
         // mirrored in MoveFineLogSelection.
         fineTuningLogSegments.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.25, GridUnitType.Star) });
-        fineTuningLogSegments.MouseMove += FineLogSegmentMouseMove;
-        fineTuningLogSegments.MouseLeftButtonUp += FineLogSegmentMouseUp;
+        // The segment buttons mark their own mouse move and button-up events handled, so the
+        // drag handlers also take handled events.
+        fineTuningLogSegments.AddHandler(UIElement.MouseMoveEvent, new System.Windows.Input.MouseEventHandler(FineLogSegmentMouseMove), true);
+        fineTuningLogSegments.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler(FineLogSegmentMouseUp), true);
         fineTuningLogSegments.MouseLeave += (s, e) => { fineTuningLogDragging = false; fineTuningLogSegments.ReleaseMouseCapture(); };
 
         var selector = new Border {
@@ -139,7 +141,8 @@ internal sealed partial class MainWindow : Window {
                 Padding = new Thickness(3, 0, 3, 0)
             };
             button.Template = CreateMaterialButtonTemplate();
-            button.MouseLeftButtonDown += (s, e) => { fineTuningLogDragging = true; };
+            // Preview, because the button handles its own MouseLeftButtonDown.
+            button.PreviewMouseLeftButtonDown += (s, e) => { fineTuningLogDragging = true; };
             // Ends the drag before selecting, so this click saves once.
             button.Click += (s, e) => { fineTuningLogDragging = false; SelectFineLogLevel(index, true); };
             // While dragging, hovering a segment selects it without saving or animating. The save

@@ -269,7 +269,7 @@ internal sealed partial class MainWindow : Window
     private static string ClassifySoundEvent(string path)
     {
         if (path.Contains("navigation") || path.Contains("nav_voice") || path.Contains("gps") || path.Contains("advisor")) return "Navigasyon sesi";
-        if (path.Contains("brake") || path.Contains("retarder") || path.Contains("gear") || path.Contains("shift") || path.Contains("transmission")) return "Frenler ve vitesler";
+        if ((path.Contains("brake") && !path.Contains("air_brake")) || path.Contains("retarder") || path.Contains("gear") || path.Contains("shift") || path.Contains("transmission")) return "Frenler ve vitesler";
         if (path.Contains("cabin") || path.Contains("interior") || path.Contains("switch") || path.Contains("button") || path.Contains("window") || path.Contains("wiper")) return "Kabin kumandaları";
         if (path.Contains("warning") || path.Contains("indicator") || path.Contains("ambient") || path.Contains("environment") || path.Contains("horn") || path.Contains("air_brake") || path.Contains("reverse")) return "Uyarılar ve ortam sesleri";
         if (path.Contains("engine") || path.Contains("motor") || path.Contains("exhaust") || path.Contains("turbo") || path.Contains("rpm") || path.Contains("idle")) return "Motor";

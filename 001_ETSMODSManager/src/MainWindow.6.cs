@@ -314,7 +314,7 @@ internal sealed partial class MainWindow : Window
                 // opens.
                 TruckSoundProfile selected = selectedTruckId == "*" ? null : truckSoundProfiles.Find(delegate(TruckSoundProfile x)
                 {
-                    return x.Id == selectedTruckId;
+                    return string.Equals(x.Id, selectedTruckId, StringComparison.OrdinalIgnoreCase);
                 });
                 // A bank already assigned to this truck is not added a second time.
                 if (!profileBankList(selected).Contains(current.File))

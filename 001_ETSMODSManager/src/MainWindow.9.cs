@@ -57,8 +57,6 @@ internal sealed partial class MainWindow : System.Windows.Window
                     anim,
                     HandoffBehavior.SnapshotAndReplace);
             }
-            item.SurfaceBrush.BeginAnimation(SolidColorBrush.ColorProperty, null);
-            item.SurfaceBrush.Color = Colors.Transparent;
 
             Color textColor = item.Selected || item.Hovered
                 ? Color.FromRgb(245, 238, 255)
@@ -105,6 +103,7 @@ internal sealed partial class MainWindow : System.Windows.Window
             item.LabelText.Effect = item.TextGlow;
             if (reduceMotion || !IsLoaded)
             {
+                item.TextGlow.BeginAnimation(DropShadowEffect.OpacityProperty, null);
                 item.TextGlow.Opacity = glowOpacity;
             }
             else

@@ -248,6 +248,7 @@ internal sealed partial class MainWindow : DWindows.Window {
     /// the call fails.
     /// </summary>
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool CreateSymbolicLink(string link, string target, int flags);
 
     /// <summary>

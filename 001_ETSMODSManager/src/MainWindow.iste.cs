@@ -293,7 +293,7 @@ internal sealed partial class MainWindow : Window {
             string selected = dialog.SelectedPath;
             string normalized = NormalizeGameRoot(selected);
             if (string.IsNullOrEmpty(normalized)) {
-                ShowInstallationToast("Oyun bulunamadı", string.Equals(activeLanguageCode, "tr", StringComparison.OrdinalIgnoreCase) ? "Seçilen klasör ETS2 veya ATS oyun dosyalarını içermiyor." : "The selected folder does not contain ETS2 or ATS game files.");
+                ShowInstallationToast(string.Equals(activeLanguageCode, "tr", StringComparison.OrdinalIgnoreCase) ? "Oyun bulunamadı" : "No game found", string.Equals(activeLanguageCode, "tr", StringComparison.OrdinalIgnoreCase) ? "Seçilen klasör ETS2 veya ATS oyun dosyalarını içermiyor." : "The selected folder does not contain ETS2 or ATS game files.");
                 return;
             }
             // The stored form is always the normalized root, so the Forget action can match it
@@ -470,7 +470,7 @@ internal sealed partial class MainWindow : Window {
         // The plugin version badge appears only when the DLL exists and install.json yields a
         // version string.
         if (installed && !string.IsNullOrEmpty(pluginVersion)) {
-            badges.Children.Add(CreateStatusBadge("Eklenti " + pluginVersion, 0));
+            badges.Children.Add(CreateStatusBadge((turkish ? "Eklenti " : "Plugin ") + pluginVersion, 0));
         }
         Grid.SetColumn(badges, 1);
         titleRow.Children.Add(badges);
@@ -514,9 +514,13 @@ internal sealed partial class MainWindow : Window {
         folder.Margin = new Thickness(8, 0, 0, 0);
         folder.Click += delegate {
             // CreateDirectory does nothing if the folder exists, so the folder can be opened even
-            // before the first install.
-            Directory.CreateDirectory(pluginFolder);
-            OpenFolder(pluginFolder);
+            // before the first install. A folder that cannot be created is reported, not thrown.
+            try {
+                Directory.CreateDirectory(pluginFolder);
+                OpenFolder(pluginFolder);
+            } catch (Exception ex) {
+                ShowInstallationToast(turkish ? "Klasör açılamadı" : "Could not open the folder", ex.Message);
+            }
         };
         RegisterInstallationActionButton(folder);
         Button forget = CreatePageButton(turkish ? "Unut" : "Forget", false);

@@ -236,7 +236,7 @@ internal sealed partial class MainWindow : Window {
         stack.Children.Add(MakePageText("Kabindeyken dışarıdan ne kadar ses duyacağınızı; iki cam da kapalıyken ve tamamen açıkken ayarlayın.", 11, false, Color.FromRgb(142, 139, 139)));
 
         AddFineSection(stack, "Arka plan");
-        AddFineSlider(stack, "fade_out_ms", "focus", "Oyun odağı kaybedince sesi yavaşça kıs", 0, 5000, "sn.", 1, 1, "");
+        AddFineSlider(stack, "fade_out_ms", "focus", "Oyun odağı kaybedince sesi yavaşça kıs", 0, 5000, "ms", 1, 0, "");
         AddFineSlider(stack, "fade_in_ms", "focus", "Sesi yavaşça geri aç", 0, 3000, "ms", 1, 0, "");
         stack.Children.Add(MakePageText("Yalnızca oyunun “Arka planda ses çal” seçeneği kapalıyken geçerlidir.", 11, false, Color.FromRgb(142, 139, 139)));
 

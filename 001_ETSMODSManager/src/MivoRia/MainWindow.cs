@@ -82,7 +82,9 @@ using WinForms = System.Windows.Forms;
                             ".",
                             "ts-fmod-plugin-v2." + gameId,
                             PipeDirection.InOut,
-                            PipeOptions.None);
+                            // Overlapped, so the reader thread's pending ReadLine does not block
+                            // the writes below on the same handle.
+                            PipeOptions.Asynchronous);
 
                         // Throws if no server answers within 250 ms. The catch below then returns
                         // null.
