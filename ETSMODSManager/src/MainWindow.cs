@@ -18,77 +18,64 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using DWindows = global::System.Windows;
-using DControls = global::System.Windows.Controls;
-using DShapes = global::System.Windows.Shapes;
-using DInput = global::System.Windows.Input;
-using DDialogs = global::Microsoft.Win32;
-using DDataIO = global::System.Windows.DataObject;
-using DDependencyProperty = global::System.Windows.DependencyProperty;
-using DForms = global::System.Windows.Forms;
-using DDrawing = global::System.Drawing;
-using DCollections = global::System.Collections;
-using DGeneric = global::System.Collections.Generic;
-using DDebug = global::System.Diagnostics.Debug;
-using DThreading = System.Windows.Threading;
 
-internal sealed partial class MainWindow : DWindows.Window {
+internal sealed partial class MainWindow : Window {
     private readonly List<NavigationItemVisual> navigationItems = new List<NavigationItemVisual>();
     private readonly List<NavigationGroupVisual> navigationGroups = new List<NavigationGroupVisual>();
-    private DControls.TextBlock activePageBreadcrumb;
-    private DControls.StackPanel preferencesContent;
+    private TextBlock activePageBreadcrumb;
+    private StackPanel preferencesContent;
 
-    private DControls.StackPanel overviewContent;
-    private DControls.TextBlock overviewStatusText;
-    private DControls.TextBlock overviewHeadlineText;
-    private DControls.TextBlock overviewDetailText;
-    private DControls.StackPanel overviewDashboard;
-    private DControls.TextBlock overviewBankCountValue;
-    private DControls.TextBlock overviewBankCaption;
-    private DControls.TextBlock overviewTruckCountValue;
-    private DControls.TextBlock overviewTruckCaption;
-    private DControls.TextBlock overviewEventCountValue;
-    private DControls.TextBlock overviewEventCaption;
-    private DControls.TextBlock overviewCategoryHeading;
+    private StackPanel overviewContent;
+    private TextBlock overviewStatusText;
+    private TextBlock overviewHeadlineText;
+    private TextBlock overviewDetailText;
+    private StackPanel overviewDashboard;
+    private TextBlock overviewBankCountValue;
+    private TextBlock overviewBankCaption;
+    private TextBlock overviewTruckCountValue;
+    private TextBlock overviewTruckCaption;
+    private TextBlock overviewEventCountValue;
+    private TextBlock overviewEventCaption;
+    private TextBlock overviewCategoryHeading;
     /// <summary>
     /// Overview keys are compared ordinally and with case, so a key must be spelled exactly the
     /// same way in every one of these dictionaries.
     /// </summary>
-    private readonly Dictionary<string, DControls.TextBlock> overviewStatLabels =
-        new Dictionary<string, DControls.TextBlock>(StringComparer.Ordinal);
-    private readonly Dictionary<string, DControls.TextBlock> overviewCategoryLabels =
-        new Dictionary<string, DControls.TextBlock>(StringComparer.Ordinal);
-    private readonly Dictionary<string, DControls.Border> overviewCategoryFills =
-        new Dictionary<string, DControls.Border>(StringComparer.Ordinal);
+    private readonly Dictionary<string, TextBlock> overviewStatLabels =
+        new Dictionary<string, TextBlock>(StringComparer.Ordinal);
+    private readonly Dictionary<string, TextBlock> overviewCategoryLabels =
+        new Dictionary<string, TextBlock>(StringComparer.Ordinal);
+    private readonly Dictionary<string, Border> overviewCategoryFills =
+        new Dictionary<string, Border>(StringComparer.Ordinal);
     private readonly Dictionary<string, double> overviewCategoryRatios =
         new Dictionary<string, double>(StringComparer.Ordinal);
-    private readonly Dictionary<string, DControls.TextBlock> overviewCategoryCounts =
-        new Dictionary<string, DControls.TextBlock>(StringComparer.Ordinal);
-    private DControls.Button overviewPluginFolderButton;
-    private DControls.Button overviewVersionsButton;
-    private DControls.StackPanel overviewNoGamePanel;
-    private DControls.TextBlock overviewNoGameTitle;
-    private DControls.TextBlock overviewNoGameDescription;
-    private DControls.Button overviewAddGameButton;
-    private DControls.StackPanel overviewPluginRemovedPanel;
-    private DControls.TextBlock overviewGameVersionValue;
-    private DControls.TextBlock overviewPluginVersionValue;
-    private DControls.TextBlock overviewPluginPathValue;
-    private DControls.TextBlock overviewPluginWarningText;
-    private DControls.Button overviewReinstallButton;
-    private DControls.Grid installationsContent;
-    private DControls.Grid exhaustContent;
-    private DControls.Grid trucksContent;
-    private DControls.Grid fineTuningContent;
-    private DControls.StackPanel exhaustBankList;
-    private DControls.StackPanel truckProfileList;
-    private DControls.StackPanel truckBankList;
-    private DControls.TextBlock truckDetailTitle;
-    private DControls.TextBlock truckDetailId;
-    private DControls.TextBox truckDetailNameEditor;
-    private DControls.Button truckRenameButton;
-    private DControls.Button truckRemoveButton;
-    private DControls.TextBlock exhaustCountText;
+    private readonly Dictionary<string, TextBlock> overviewCategoryCounts =
+        new Dictionary<string, TextBlock>(StringComparer.Ordinal);
+    private Button overviewPluginFolderButton;
+    private Button overviewVersionsButton;
+    private StackPanel overviewNoGamePanel;
+    private TextBlock overviewNoGameTitle;
+    private TextBlock overviewNoGameDescription;
+    private Button overviewAddGameButton;
+    private StackPanel overviewPluginRemovedPanel;
+    private TextBlock overviewGameVersionValue;
+    private TextBlock overviewPluginVersionValue;
+    private TextBlock overviewPluginPathValue;
+    private TextBlock overviewPluginWarningText;
+    private Button overviewReinstallButton;
+    private Grid installationsContent;
+    private Grid exhaustContent;
+    private Grid trucksContent;
+    private Grid fineTuningContent;
+    private StackPanel exhaustBankList;
+    private StackPanel truckProfileList;
+    private StackPanel truckBankList;
+    private TextBlock truckDetailTitle;
+    private TextBlock truckDetailId;
+    private TextBox truckDetailNameEditor;
+    private Button truckRenameButton;
+    private Button truckRemoveButton;
+    private TextBlock exhaustCountText;
     private readonly List<SoundBankInfo> soundBankEntries = new List<SoundBankInfo>();
     /// <summary>
     /// The collection expressions here and the target-typed new() below need a C# 12 compiler, even
@@ -122,8 +109,8 @@ internal sealed partial class MainWindow : DWindows.Window {
     private Dictionary<string, object> fineTuningSettings = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
     private DispatcherTimer fineTuningSaveTimer;
     private bool loadingFineTuning;
-    private DForms.NotifyIcon gameSessionTrayIcon;
-    private DForms.ContextMenuStrip gameSessionTrayMenu;
+    private System.Windows.Forms.NotifyIcon gameSessionTrayIcon;
+    private System.Windows.Forms.ContextMenuStrip gameSessionTrayMenu;
     private DispatcherTimer gameSessionTrayMonitor;
     private bool hiddenToGameTray;
     private bool explicitApplicationExit;
@@ -216,7 +203,7 @@ internal sealed partial class MainWindow : DWindows.Window {
     private TextBlock motionSectionTitle;
     private TextBlock reduceMotionTitle;
     private TextBlock reduceMotionDescription;
-    private global::System.Windows.Controls.Button[] materialButtons;
+    private Button[] materialButtons;
     private readonly List<TextBlock> materialButtonTexts = new List<TextBlock>();
     private readonly List<ScaleTransform> materialTextScales = new List<ScaleTransform>();
     private readonly List<DropShadowEffect> materialTextGlows = new List<DropShadowEffect>();
@@ -227,7 +214,7 @@ internal sealed partial class MainWindow : DWindows.Window {
     private bool compactSidebar;
     private bool reduceMotion;
     private int windowMaterial;
-    private DThreading.DispatcherTimer sidebarAnimation;
+    private DispatcherTimer sidebarAnimation;
     /// <summary>
     /// Keyed by element reference, so each page's token counts independently of the others.
     /// </summary>
