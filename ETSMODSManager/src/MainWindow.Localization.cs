@@ -57,55 +57,55 @@ using Point = System.Windows.Point;
                     }
                 }));
             })));
-            ControlTemplate controlTemplate = new ControlTemplate(typeof(ListBoxItem));
-            FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(Border), "ItemSurface");
-            frameworkElementFactory.SetValue(Border.BackgroundProperty, Brushes.Transparent);
-            frameworkElementFactory.SetValue(Border.CornerRadiusProperty, new CornerRadius(3.0));
-            FrameworkElementFactory frameworkElementFactory2 = new FrameworkElementFactory(typeof(DockPanel));
-            frameworkElementFactory2.SetValue(DockPanel.LastChildFillProperty, true);
+            ControlTemplate template = new ControlTemplate(typeof(ListBoxItem));
+            FrameworkElementFactory surface = new FrameworkElementFactory(typeof(Border), "ItemSurface");
+            surface.SetValue(Border.BackgroundProperty, Brushes.Transparent);
+            surface.SetValue(Border.CornerRadiusProperty, new CornerRadius(3.0));
+            FrameworkElementFactory layout = new FrameworkElementFactory(typeof(DockPanel));
+            layout.SetValue(DockPanel.LastChildFillProperty, true);
             // The check mark is reached by its name "SelectedCheck" from the selection trigger.
             // Renaming it here means renaming it there too.
-            FrameworkElementFactory frameworkElementFactory3 = new FrameworkElementFactory(typeof(TextBlock), "SelectedCheck");
-            frameworkElementFactory3.SetValue(TextBlock.TextProperty, "\u2713");
-            frameworkElementFactory3.SetValue(TextBlock.ForegroundProperty, new SolidColorBrush(Color.FromRgb(185, 105, 255)));
-            frameworkElementFactory3.SetValue(TextBlock.FontFamilyProperty, new FontFamily("Segoe UI Semibold"));
-            frameworkElementFactory3.SetValue(TextBlock.FontSizeProperty, 13.0);
-            frameworkElementFactory3.SetValue(FrameworkElement.WidthProperty, 24.0);
-            frameworkElementFactory3.SetValue(TextBlock.TextAlignmentProperty, TextAlignment.Center);
-            frameworkElementFactory3.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            FrameworkElementFactory check = new FrameworkElementFactory(typeof(TextBlock), "SelectedCheck");
+            check.SetValue(TextBlock.TextProperty, "\u2713");
+            check.SetValue(TextBlock.ForegroundProperty, new SolidColorBrush(Color.FromRgb(185, 105, 255)));
+            check.SetValue(TextBlock.FontFamilyProperty, new FontFamily("Segoe UI Semibold"));
+            check.SetValue(TextBlock.FontSizeProperty, 13.0);
+            check.SetValue(FrameworkElement.WidthProperty, 24.0);
+            check.SetValue(TextBlock.TextAlignmentProperty, TextAlignment.Center);
+            check.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
             // Collapsed, not Hidden, so unselected rows reserve no check column. Their text starts
             // at the 3 px margin, while the selected row's text starts at 24 + 3 = 27 px.
-            frameworkElementFactory3.SetValue(UIElement.VisibilityProperty, Visibility.Collapsed);
-            frameworkElementFactory3.SetValue(DockPanel.DockProperty, Dock.Left);
-            frameworkElementFactory2.AppendChild(frameworkElementFactory3);
-            FrameworkElementFactory frameworkElementFactory4 = new FrameworkElementFactory(typeof(ContentPresenter));
+            check.SetValue(UIElement.VisibilityProperty, Visibility.Collapsed);
+            check.SetValue(DockPanel.DockProperty, Dock.Left);
+            layout.AppendChild(check);
+            FrameworkElementFactory presenter = new FrameworkElementFactory(typeof(ContentPresenter));
             // The left margin of 3 puts the text next to the 24 px check column when it is shown.
-            frameworkElementFactory4.SetValue(FrameworkElement.MarginProperty, new Thickness(3.0, 0.0, 8.0, 0.0));
-            frameworkElementFactory4.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-            frameworkElementFactory4.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-            frameworkElementFactory4.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentControl.ContentProperty));
-            frameworkElementFactory4.SetValue(ContentPresenter.ContentTemplateProperty, new TemplateBindingExtension(ContentControl.ContentTemplateProperty));
-            frameworkElementFactory2.AppendChild(frameworkElementFactory4);
-            frameworkElementFactory.AppendChild(frameworkElementFactory2);
-            controlTemplate.VisualTree = frameworkElementFactory;
-            Trigger trigger = new Trigger
+            presenter.SetValue(FrameworkElement.MarginProperty, new Thickness(3.0, 0.0, 8.0, 0.0));
+            presenter.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            presenter.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            presenter.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentControl.ContentProperty));
+            presenter.SetValue(ContentPresenter.ContentTemplateProperty, new TemplateBindingExtension(ContentControl.ContentTemplateProperty));
+            layout.AppendChild(presenter);
+            surface.AppendChild(layout);
+            template.VisualTree = surface;
+            Trigger selected = new Trigger
             {
                 Property = ListBoxItem.IsSelectedProperty,
                 Value = true
             };
             // Only the selected row shows the check; selection doesn't change the row background.
-            trigger.Setters.Add(new Setter(UIElement.VisibilityProperty, Visibility.Visible, "SelectedCheck"));
-            controlTemplate.Triggers.Add(trigger);
-            Trigger trigger2 = new Trigger
+            selected.Setters.Add(new Setter(UIElement.VisibilityProperty, Visibility.Visible, "SelectedCheck"));
+            template.Triggers.Add(selected);
+            Trigger hover = new Trigger
             {
                 Property = UIElement.IsMouseOverProperty,
                 Value = true
             };
             // Hover tints only the named "ItemSurface" border, so a hovered selected row shows
             // both the tint and the check.
-            trigger2.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(52, 50, 50)), "ItemSurface"));
-            controlTemplate.Triggers.Add(trigger2);
-            style.Setters.Add(new Setter(Control.TemplateProperty, controlTemplate));
+            hover.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(52, 50, 50)), "ItemSurface"));
+            template.Triggers.Add(hover);
+            style.Setters.Add(new Setter(Control.TemplateProperty, template));
             return style;
         }
 
@@ -115,25 +115,25 @@ using Point = System.Windows.Point;
         /// </summary>
         private static ControlTemplate CreateLanguageListTemplate()
         {
-            ControlTemplate controlTemplate = new ControlTemplate(typeof(ListBox));
-            FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(Border));
-            frameworkElementFactory.SetValue(Border.BackgroundProperty, Brushes.Transparent);
-            FrameworkElementFactory frameworkElementFactory2 = new FrameworkElementFactory(typeof(ScrollViewer), "PART_ScrollViewer");
+            ControlTemplate template = new ControlTemplate(typeof(ListBox));
+            FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, Brushes.Transparent);
+            FrameworkElementFactory scrollViewer = new FrameworkElementFactory(typeof(ScrollViewer), "PART_ScrollViewer");
             // Keeps keyboard focus on the items rather than on the scroll viewer wrapping them.
-            frameworkElementFactory2.SetValue(UIElement.FocusableProperty, false);
-            frameworkElementFactory2.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
-            frameworkElementFactory2.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);
+            scrollViewer.SetValue(UIElement.FocusableProperty, false);
+            scrollViewer.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
+            scrollViewer.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);
             // With CanContentScroll false the list scrolls by pixels rather than whole items, and
             // WPF doesn't virtualize it, so every row's container is built up front.
-            frameworkElementFactory2.SetValue(ScrollViewer.CanContentScrollProperty, false);
-            frameworkElementFactory2.SetValue(UIElement.ClipToBoundsProperty, true);
+            scrollViewer.SetValue(ScrollViewer.CanContentScrollProperty, false);
+            scrollViewer.SetValue(UIElement.ClipToBoundsProperty, true);
             // Caps the list height, so longer lists scroll inside the popup instead of growing it.
             // See the 28 px row height above.
-            frameworkElementFactory2.SetValue(FrameworkElement.MaxHeightProperty, 326.0);
-            frameworkElementFactory2.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
-            frameworkElementFactory.AppendChild(frameworkElementFactory2);
-            controlTemplate.VisualTree = frameworkElementFactory;
-            return controlTemplate;
+            scrollViewer.SetValue(FrameworkElement.MaxHeightProperty, 326.0);
+            scrollViewer.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
+            border.AppendChild(scrollViewer);
+            template.VisualTree = border;
+            return template;
         }
 
         /// <summary>
@@ -153,17 +153,17 @@ using Point = System.Windows.Point;
             for (int i = 0; i < childrenCount; i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                T val = child as T;
-                if (val != null)
+                T match = child as T;
+                if (match != null)
                 {
-                    return val;
+                    return match;
                 }
                 // A child's whole subtree is searched before its next sibling, so a deep match in
                 // an early branch wins over a shallow one in a later branch.
-                val = FindFirstVisualChild<T>(child);
-                if (val != null)
+                match = FindFirstVisualChild<T>(child);
+                if (match != null)
                 {
-                    return val;
+                    return match;
                 }
             }
             return null;
@@ -175,31 +175,31 @@ using Point = System.Windows.Point;
         /// </summary>
         private static ControlTemplate CreateLanguageThumbTemplate()
         {
-            ControlTemplate controlTemplate = new ControlTemplate(typeof(Thumb));
-            FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(Border), "ThumbSurface");
-            frameworkElementFactory.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(99, 96, 99)));
-            frameworkElementFactory.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
+            ControlTemplate template = new ControlTemplate(typeof(Thumb));
+            FrameworkElementFactory surface = new FrameworkElementFactory(typeof(Border), "ThumbSurface");
+            surface.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(99, 96, 99)));
+            surface.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
             // Leaves a 1 px gap above and below the thumb inside its track.
-            frameworkElementFactory.SetValue(FrameworkElement.MarginProperty, new Thickness(0.0, 1.0, 0.0, 1.0));
-            controlTemplate.VisualTree = frameworkElementFactory;
-            Trigger trigger = new Trigger
+            surface.SetValue(FrameworkElement.MarginProperty, new Thickness(0.0, 1.0, 0.0, 1.0));
+            template.VisualTree = surface;
+            Trigger hover = new Trigger
             {
                 Property = UIElement.IsMouseOverProperty,
                 Value = true
             };
             // Both thumb triggers target the border by the name "ThumbSurface".
-            trigger.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(164, 93, 214)), "ThumbSurface"));
-            controlTemplate.Triggers.Add(trigger);
+            hover.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(164, 93, 214)), "ThumbSurface"));
+            template.Triggers.Add(hover);
             // Triggers added later win when several are true. A thumb that is both hovered and
             // dragged shows the dragging colour.
-            Trigger trigger2 = new Trigger
+            Trigger dragging = new Trigger
             {
                 Property = Thumb.IsDraggingProperty,
                 Value = true
             };
-            trigger2.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(185, 115, 235)), "ThumbSurface"));
-            controlTemplate.Triggers.Add(trigger2);
-            return controlTemplate;
+            dragging.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(185, 115, 235)), "ThumbSurface"));
+            template.Triggers.Add(dragging);
+            return template;
         }
 
         /// <summary>
@@ -208,28 +208,28 @@ using Point = System.Windows.Point;
         /// </summary>
         private static ControlTemplate CreateLanguageButtonTemplate()
         {
-            ControlTemplate controlTemplate = new ControlTemplate(typeof(Button));
-            FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(Border), "LanguageButtonSurface");
-            frameworkElementFactory.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(31, 30, 30)));
-            frameworkElementFactory.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
-            frameworkElementFactory.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
-            frameworkElementFactory.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
-            FrameworkElementFactory frameworkElementFactory2 = new FrameworkElementFactory(typeof(ContentPresenter));
-            frameworkElementFactory2.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentControl.ContentProperty));
+            ControlTemplate template = new ControlTemplate(typeof(Button));
+            FrameworkElementFactory surface = new FrameworkElementFactory(typeof(Border), "LanguageButtonSurface");
+            surface.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(31, 30, 30)));
+            surface.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
+            surface.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
+            surface.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
+            FrameworkElementFactory presenter = new FrameworkElementFactory(typeof(ContentPresenter));
+            presenter.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentControl.ContentProperty));
             // The content fills the whole border. Padding on the Button is not bound, so spacing
             // must come from the content itself.
-            frameworkElementFactory2.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-            frameworkElementFactory2.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            frameworkElementFactory.AppendChild(frameworkElementFactory2);
-            controlTemplate.VisualTree = frameworkElementFactory;
-            Trigger trigger = new Trigger
+            presenter.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            presenter.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            surface.AppendChild(presenter);
+            template.VisualTree = surface;
+            Trigger hover = new Trigger
             {
                 Property = UIElement.IsMouseOverProperty,
                 Value = true
             };
-            trigger.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(40, 39, 40)), "LanguageButtonSurface"));
-            controlTemplate.Triggers.Add(trigger);
-            return controlTemplate;
+            hover.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(40, 39, 40)), "LanguageButtonSurface"));
+            template.Triggers.Add(hover);
+            return template;
         }
 
         /// <summary>
@@ -601,120 +601,120 @@ using Point = System.Windows.Point;
         /// </summary>
         private static void ApplyDarkLanguageSelectorTemplate(ComboBox combo)
         {
-            ControlTemplate controlTemplate = new ControlTemplate(typeof(ComboBox));
+            ControlTemplate template = new ControlTemplate(typeof(ComboBox));
             // Grid children stack in the order they are appended. The chrome border is at the
             // back, then the selected-name text, then the toggle on top of it, then the popup.
-            FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(Grid));
-            FrameworkElementFactory frameworkElementFactory2 = new FrameworkElementFactory(typeof(Border), "ComboChrome");
-            frameworkElementFactory2.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(31, 30, 30)));
-            frameworkElementFactory2.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
-            frameworkElementFactory2.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
-            frameworkElementFactory2.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
-            frameworkElementFactory.AppendChild(frameworkElementFactory2);
-            ControlTemplate controlTemplate2 = new ControlTemplate(typeof(ToggleButton));
-            FrameworkElementFactory frameworkElementFactory3 = new FrameworkElementFactory(typeof(Border));
-            frameworkElementFactory3.SetValue(Border.BackgroundProperty, Brushes.Transparent);
-            FrameworkElementFactory frameworkElementFactory4 = new FrameworkElementFactory(typeof(ContentPresenter));
-            frameworkElementFactory4.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-            frameworkElementFactory4.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            frameworkElementFactory3.AppendChild(frameworkElementFactory4);
-            controlTemplate2.VisualTree = frameworkElementFactory3;
-            FrameworkElementFactory frameworkElementFactory5 = new FrameworkElementFactory(typeof(ContentPresenter));
+            FrameworkElementFactory grid = new FrameworkElementFactory(typeof(Grid));
+            FrameworkElementFactory chrome = new FrameworkElementFactory(typeof(Border), "ComboChrome");
+            chrome.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(31, 30, 30)));
+            chrome.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
+            chrome.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
+            chrome.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
+            grid.AppendChild(chrome);
+            ControlTemplate toggleTemplate = new ControlTemplate(typeof(ToggleButton));
+            FrameworkElementFactory toggleSurface = new FrameworkElementFactory(typeof(Border));
+            toggleSurface.SetValue(Border.BackgroundProperty, Brushes.Transparent);
+            FrameworkElementFactory togglePresenter = new FrameworkElementFactory(typeof(ContentPresenter));
+            togglePresenter.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            togglePresenter.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            toggleSurface.AppendChild(togglePresenter);
+            toggleTemplate.VisualTree = toggleSurface;
+            FrameworkElementFactory selectedName = new FrameworkElementFactory(typeof(ContentPresenter));
             // The closed box shows the NativeName property of the selected item, so items must
             // expose that property. With nothing selected, or an item without it, the box stays
             // blank.
-            frameworkElementFactory5.SetBinding(ContentPresenter.ContentProperty, new Binding("SelectedItem.NativeName")
+            selectedName.SetBinding(ContentPresenter.ContentProperty, new Binding("SelectedItem.NativeName")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent)
             });
             // The right margin of 28 covers the 24-wide arrow toggle plus a 4 px gap, so long
             // names never run under the arrow.
-            frameworkElementFactory5.SetValue(FrameworkElement.MarginProperty, new Thickness(8.0, 0.0, 28.0, 0.0));
-            frameworkElementFactory5.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-            frameworkElementFactory5.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
-            frameworkElementFactory.AppendChild(frameworkElementFactory5);
+            selectedName.SetValue(FrameworkElement.MarginProperty, new Thickness(8.0, 0.0, 28.0, 0.0));
+            selectedName.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            selectedName.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
+            grid.AppendChild(selectedName);
             // The toggle is the only click target for opening the list; its "⌄" glyph is drawn by
             // the plain template built above.
-            FrameworkElementFactory frameworkElementFactory6 = new FrameworkElementFactory(typeof(ToggleButton), "DropDownToggle");
-            frameworkElementFactory6.SetValue(Control.BackgroundProperty, Brushes.Transparent);
-            frameworkElementFactory6.SetValue(Control.BorderThicknessProperty, new Thickness(0.0));
+            FrameworkElementFactory dropDownToggle = new FrameworkElementFactory(typeof(ToggleButton), "DropDownToggle");
+            dropDownToggle.SetValue(Control.BackgroundProperty, Brushes.Transparent);
+            dropDownToggle.SetValue(Control.BorderThicknessProperty, new Thickness(0.0));
             // A non-focusable toggle leaves keyboard focus on the ComboBox, which the focus
             // trigger further down depends on.
-            frameworkElementFactory6.SetValue(UIElement.FocusableProperty, false);
-            frameworkElementFactory6.SetValue(FrameworkElement.WidthProperty, 24.0);
-            frameworkElementFactory6.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right);
-            frameworkElementFactory6.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
-            frameworkElementFactory6.SetValue(Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(190, 187, 187)));
-            frameworkElementFactory6.SetValue(Control.FontFamilyProperty, new FontFamily("Segoe UI"));
-            frameworkElementFactory6.SetValue(Control.FontSizeProperty, 13.0);
-            frameworkElementFactory6.SetValue(ContentControl.ContentProperty, "⌄");
-            frameworkElementFactory6.SetValue(Control.TemplateProperty, controlTemplate2);
+            dropDownToggle.SetValue(UIElement.FocusableProperty, false);
+            dropDownToggle.SetValue(FrameworkElement.WidthProperty, 24.0);
+            dropDownToggle.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right);
+            dropDownToggle.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Stretch);
+            dropDownToggle.SetValue(Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(190, 187, 187)));
+            dropDownToggle.SetValue(Control.FontFamilyProperty, new FontFamily("Segoe UI"));
+            dropDownToggle.SetValue(Control.FontSizeProperty, 13.0);
+            dropDownToggle.SetValue(ContentControl.ContentProperty, "⌄");
+            dropDownToggle.SetValue(Control.TemplateProperty, toggleTemplate);
             // The toggle and the popup below are both bound TwoWay to IsDropDownOpen. Clicking the
             // arrow opens the list, and closing it from code unchecks the arrow.
-            frameworkElementFactory6.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsDropDownOpen")
+            dropDownToggle.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsDropDownOpen")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent),
                 Mode = BindingMode.TwoWay
             });
-            frameworkElementFactory.AppendChild(frameworkElementFactory6);
+            grid.AppendChild(dropDownToggle);
             // ComboBox looks up its drop-down by the part name "PART_Popup". Renaming this element
             // cuts the control off from its own popup.
-            FrameworkElementFactory frameworkElementFactory7 = new FrameworkElementFactory(typeof(Popup), "PART_Popup");
-            frameworkElementFactory7.SetValue(Popup.PlacementProperty, PlacementMode.Bottom);
+            FrameworkElementFactory popup = new FrameworkElementFactory(typeof(Popup), "PART_Popup");
+            popup.SetValue(Popup.PlacementProperty, PlacementMode.Bottom);
             // Popup animations such as Fade run only when AllowsTransparency is true. It also lets
             // the area outside the rounded corners show through.
-            frameworkElementFactory7.SetValue(Popup.AllowsTransparencyProperty, true);
+            popup.SetValue(Popup.AllowsTransparencyProperty, true);
             // With StaysOpen true the Popup never closes itself on an outside click. It closes
             // only when IsDropDownOpen goes false through the binding.
-            frameworkElementFactory7.SetValue(Popup.StaysOpenProperty, true);
-            frameworkElementFactory7.SetValue(Popup.PopupAnimationProperty, PopupAnimation.Fade);
-            frameworkElementFactory7.SetBinding(Popup.IsOpenProperty, new Binding("IsDropDownOpen")
+            popup.SetValue(Popup.StaysOpenProperty, true);
+            popup.SetValue(Popup.PopupAnimationProperty, PopupAnimation.Fade);
+            popup.SetBinding(Popup.IsOpenProperty, new Binding("IsDropDownOpen")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent),
                 Mode = BindingMode.TwoWay
             });
             // The popup is placed under the whole ComboBox rather than under an inner element, so
             // it lines up with the box's left edge.
-            frameworkElementFactory7.SetBinding(Popup.PlacementTargetProperty, new Binding
+            popup.SetBinding(Popup.PlacementTargetProperty, new Binding
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent)
             });
-            FrameworkElementFactory frameworkElementFactory8 = new FrameworkElementFactory(typeof(Border));
-            frameworkElementFactory8.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(24, 23, 23)));
-            frameworkElementFactory8.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
-            frameworkElementFactory8.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
-            frameworkElementFactory8.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
+            FrameworkElementFactory popupBorder = new FrameworkElementFactory(typeof(Border));
+            popupBorder.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(24, 23, 23)));
+            popupBorder.SetValue(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(58, 56, 56)));
+            popupBorder.SetValue(Border.BorderThicknessProperty, new Thickness(1.0));
+            popupBorder.SetValue(Border.CornerRadiusProperty, new CornerRadius(4.0));
             // The drop-down is at least 230 px wide even when the ComboBox is narrower, so native
             // names are not squeezed.
-            frameworkElementFactory8.SetValue(FrameworkElement.MinWidthProperty, 230.0);
-            FrameworkElementFactory frameworkElementFactory9 = new FrameworkElementFactory(typeof(ScrollViewer));
-            frameworkElementFactory9.SetValue(FrameworkElement.MaxHeightProperty, 350.0);
-            frameworkElementFactory9.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
-            frameworkElementFactory9.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);
+            popupBorder.SetValue(FrameworkElement.MinWidthProperty, 230.0);
+            FrameworkElementFactory popupScroll = new FrameworkElementFactory(typeof(ScrollViewer));
+            popupScroll.SetValue(FrameworkElement.MaxHeightProperty, 350.0);
+            popupScroll.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
+            popupScroll.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);
             // Scrolling here moves by whole items, unlike the language ListBox template, which
             // scrolls by pixels.
-            frameworkElementFactory9.SetValue(ScrollViewer.CanContentScrollProperty, true);
-            frameworkElementFactory9.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
-            frameworkElementFactory8.AppendChild(frameworkElementFactory9);
-            frameworkElementFactory7.AppendChild(frameworkElementFactory8);
-            frameworkElementFactory.AppendChild(frameworkElementFactory7);
-            controlTemplate.VisualTree = frameworkElementFactory;
-            Trigger trigger = new Trigger
+            popupScroll.SetValue(ScrollViewer.CanContentScrollProperty, true);
+            popupScroll.AppendChild(new FrameworkElementFactory(typeof(ItemsPresenter)));
+            popupBorder.AppendChild(popupScroll);
+            popup.AppendChild(popupBorder);
+            grid.AppendChild(popup);
+            template.VisualTree = grid;
+            Trigger hover = new Trigger
             {
                 Property = UIElement.IsMouseOverProperty,
                 Value = true
             };
-            trigger.Setters.Add(new Setter(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(82, 78, 82)), "ComboChrome"));
-            controlTemplate.Triggers.Add(trigger);
+            hover.Setters.Add(new Setter(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(82, 78, 82)), "ComboChrome"));
+            template.Triggers.Add(hover);
             // Hover and keyboard focus set the same border colour, so the result is the same when
             // both are true.
-            Trigger trigger2 = new Trigger
+            Trigger focus = new Trigger
             {
                 Property = UIElement.IsKeyboardFocusWithinProperty,
                 Value = true
             };
-            trigger2.Setters.Add(new Setter(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(82, 78, 82)), "ComboChrome"));
-            controlTemplate.Triggers.Add(trigger2);
-            combo.Template = controlTemplate;
+            focus.Setters.Add(new Setter(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(82, 78, 82)), "ComboChrome"));
+            template.Triggers.Add(focus);
+            combo.Template = template;
         }
     }
