@@ -524,7 +524,7 @@ internal sealed partial class MainWindow : Window {
             if (bank == null || bank.TryGetValue("file", out fileValue)) {
                 string file = Convert.ToString(fileValue, CultureInfo.InvariantCulture);
                 if (String.IsNullOrWhiteSpace(file)) continue;
-                if (!profileBankList(profile).Contains(file)) profileBankList(profile).Add(file);
+                if (!GetBankList(profile).Contains(file)) GetBankList(profile).Add(file);
                 object enabledValue;
                 // A bank is disabled only when "enabled" reads "False". Bare names and a missing
                 // flag count as enabled, and files already marked disabled are never re-enabled
@@ -537,7 +537,7 @@ internal sealed partial class MainWindow : Window {
         }
     }
 
-    private List<string> profileBankList(TruckSoundProfile profile) {
+    private List<string> GetBankList(TruckSoundProfile profile) {
         return profile == null ? globalSoundBanks : profile.Banks;
     }
 }

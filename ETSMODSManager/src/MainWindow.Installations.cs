@@ -428,13 +428,13 @@ internal sealed partial class MainWindow : Window {
         bool turkish = string.Equals(activeLanguageCode, "tr", StringComparison.OrdinalIgnoreCase);
         string pluginFolder = Path.Combine(entry.RootPath, "bin", "win_x64", "plugins");
         string pluginDll = Path.Combine(pluginFolder, "mivoria-plugin-v1.dll");
-        string managerState = Path.Combine(pluginFolder, "mivoria-plugin-v1");
+        string pluginDataRoot = Path.Combine(pluginFolder, "mivoria-plugin-v1");
         // The running state, plugin presence and plugin version are sampled once when the card is
         // built. The card does not update until it is rendered again. Process names are passed
         // without .exe.
         bool running = IsGameProcessRunning(entry.Id == "ats" ? "amtrucks" : "eurotrucks2");
         bool installed = File.Exists(pluginDll);
-        string pluginVersion = ReadPluginVersion(Path.Combine(managerState, "install.json"));
+        string pluginVersion = ReadPluginVersion(Path.Combine(pluginDataRoot, "install.json"));
         StackPanel panel = new StackPanel { Margin = new Thickness(18, 15, 18, 15) };
 
         Grid titleRow = new Grid { Margin = new Thickness(0, 0, 0, 12) };

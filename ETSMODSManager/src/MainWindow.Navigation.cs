@@ -24,7 +24,7 @@ using FormsHorizontalAlignment = System.Windows.Forms.HorizontalAlignment;
 
 internal sealed partial class MainWindow : Window
 {
-    private void AnimatePreferenceVisibility(UIElement element, bool visible)
+    private void AnimateVisibility(UIElement element, bool visible)
     {
         if (element == null) return;
         if (reduceMotion)
@@ -248,12 +248,12 @@ internal sealed partial class MainWindow : Window
         var text = new TextBlock { Text = label, FontFamily = new System.Windows.Media.FontFamily("Segoe UI"), FontSize = 12.5, FontWeight = FontWeights.SemiBold, Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(218, 221, 229)), VerticalAlignment = VerticalAlignment.Center, RenderTransformOrigin = new Point(0.5, 0.5), RenderTransform = new ScaleTransform(1, 1) };
         Grid.SetColumn(text, 1);
         grid.Children.Add(text);
-        TextBlock count_label = null;
+        TextBlock countText = null;
         if (!string.IsNullOrEmpty(count))
         {
-            count_label = new TextBlock { Text = count, FontFamily = new System.Windows.Media.FontFamily("Segoe UI"), FontSize = 11, Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(132, 141, 158)), VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Right };
-            Grid.SetColumn(count_label, 2);
-            grid.Children.Add(count_label);
+            countText = new TextBlock { Text = count, FontFamily = new System.Windows.Media.FontFamily("Segoe UI"), FontSize = 11, Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(132, 141, 158)), VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Right };
+            Grid.SetColumn(countText, 2);
+            grid.Children.Add(countText);
         }
         var accent = new Border { Width = 3, Height = 14, Background = new SolidColorBrush(System.Windows.Media.Color.FromRgb(180, 93, 255)), CornerRadius = new CornerRadius(2), HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Visibility = Visibility.Hidden };
         var layout = new Grid(); layout.Children.Add(grid); layout.Children.Add(accent);
@@ -270,7 +270,7 @@ internal sealed partial class MainWindow : Window
             Accent = accent,
             LabelText = text,
             LabelScale = (ScaleTransform)text.RenderTransform,
-            CountText = count_label,
+            CountText = countText,
             Layout = grid,
             IconColumn = iconColumn,
             LabelColumn = labelColumn,

@@ -102,14 +102,14 @@ internal sealed partial class MainWindow : Window
     private Border CreateOverviewStatCard(string label, out TextBlock value, out TextBlock caption, string key)
     {
         StackPanel stack = new StackPanel { Margin = new Thickness(2, 10, 12, 10) };
-        TextBlock lab = MakePageText(label, 11, true, Color.FromRgb(142, 139, 139));
+        TextBlock title = MakePageText(label, 11, true, Color.FromRgb(142, 139, 139));
         // The key is how RefreshOverviewDashboard finds this label to translate it, so it must
         // match the literal used there.
-        overviewStatLabels[key] = lab;
+        overviewStatLabels[key] = title;
         value = MakePageText("0", 25, true, Color.FromRgb(236, 235, 235));
         value.Margin = new Thickness(0, 4, 0, 1);
         caption = MakePageText("", 11, false, Color.FromRgb(142, 139, 139));
-        stack.Children.Add(lab);
+        stack.Children.Add(title);
         stack.Children.Add(value);
         stack.Children.Add(caption);
         return new Border { Background = (Brush)System.Windows.Media.Brushes.Transparent, Padding = new Thickness(0, 0, 12, 0), Child = stack };
@@ -201,10 +201,10 @@ internal sealed partial class MainWindow : Window
 
         Dictionary<string, HashSet<string>> totals = new Dictionary<string, HashSet<string>>();
         Dictionary<string, HashSet<string>> active = new Dictionary<string, HashSet<string>>();
-        foreach (string categoryKeys in overviewCategoryLabels.Keys)
+        foreach (string categoryKey in overviewCategoryLabels.Keys)
         {
-            totals[categoryKeys] = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            active[categoryKeys] = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            totals[categoryKey] = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            active[categoryKey] = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         }
         foreach (SoundBankInfo bank in soundBankEntries)
         {

@@ -509,10 +509,10 @@ internal sealed partial class MainWindow : Window
         {
             if (compact)
             {
-                AnimatePreferenceVisibility(item.LabelText, false);
+                AnimateVisibility(item.LabelText, false);
                 if (item.CountText != null)
                 {
-                    AnimatePreferenceVisibility(item.CountText, false);
+                    AnimateVisibility(item.CountText, false);
                 }
 
                 // In compact mode the icon fills a centred full-width column and the label column
@@ -529,10 +529,10 @@ internal sealed partial class MainWindow : Window
                 continue;
             }
 
-            AnimatePreferenceVisibility(item.LabelText, true);
+            AnimateVisibility(item.LabelText, true);
             if (item.CountText != null)
             {
-                AnimatePreferenceVisibility(item.CountText, true);
+                AnimateVisibility(item.CountText, true);
             }
 
             item.Layout.Margin = new Thickness(10, 0, 9, 0);
@@ -546,17 +546,17 @@ internal sealed partial class MainWindow : Window
 
         foreach (NavigationGroupVisual group in navigationGroups)
         {
-            AnimatePreferenceVisibility(group.Text, !compact);
+            AnimateVisibility(group.Text, !compact);
         }
 
         if (brandManagerText != null)
         {
-            AnimatePreferenceVisibility(brandManagerText, !compact);
+            AnimateVisibility(brandManagerText, !compact);
         }
 
-        AnimatePreferenceVisibility(developmentLink, !compact);
-        AnimatePreferenceVisibility(footerDivider, !compact);
-        AnimatePreferenceVisibility(footerStatusLabels, !compact);
+        AnimateVisibility(developmentLink, !compact);
+        AnimateVisibility(footerDivider, !compact);
+        AnimateVisibility(footerStatusLabels, !compact);
 
         if (sidebarModeButton != null)
         {

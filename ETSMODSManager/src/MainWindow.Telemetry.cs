@@ -15,7 +15,6 @@ using Brush = System.Windows.Media.Brush;
 using Color = System.Windows.Media.Color;
 using Path = System.IO.Path;
 using Point = System.Windows.Point;
-using Timer = System.Windows.Threading.DispatcherTimer;
 
 internal sealed partial class MainWindow : System.Windows.Window
 {
@@ -118,16 +117,16 @@ internal sealed partial class MainWindow : System.Windows.Window
 
             // Hover makes the label 5.5% larger. For example, a 100 px wide label draws at 105.5
             // px.
-            const double hoverStep = 1.055;
-            const double normalStep = 1.0;
-            double stepTarget = item.Hovered ? hoverStep : normalStep;
+            const double hoverScale = 1.055;
+            const double normalScale = 1.0;
+            double targetScale = item.Hovered ? hoverScale : normalScale;
             if (reduceMotion || !IsLoaded)
             {
                 // Both axes are cleared and set together so the label never ends up stretched on
                 // one axis.
                 item.LabelScale.BeginAnimation(ScaleTransform.ScaleXProperty, null);
                 item.LabelScale.BeginAnimation(ScaleTransform.ScaleYProperty, null);
-                item.LabelScale.ScaleX = item.LabelScale.ScaleY = stepTarget;
+                item.LabelScale.ScaleX = item.LabelScale.ScaleY = targetScale;
             }
             else
             {
@@ -137,7 +136,7 @@ internal sealed partial class MainWindow : System.Windows.Window
                     ScaleTransform.ScaleXProperty,
                     new DoubleAnimation(
                         item.LabelScale.ScaleX,
-                        stepTarget,
+                        targetScale,
                         TimeSpan.FromMilliseconds(135))
                     { EasingFunction = ease },
                     HandoffBehavior.SnapshotAndReplace);
@@ -145,7 +144,7 @@ internal sealed partial class MainWindow : System.Windows.Window
                     ScaleTransform.ScaleYProperty,
                     new DoubleAnimation(
                         item.LabelScale.ScaleY,
-                        stepTarget,
+                        targetScale,
                         TimeSpan.FromMilliseconds(135))
                     { EasingFunction = ease },
                     HandoffBehavior.SnapshotAndReplace);
@@ -250,8 +249,8 @@ internal sealed partial class MainWindow : System.Windows.Window
             {
                 // Entry 0 of languageOptions is the system-language entry. Its name is rebuilt
                 // with the Windows language shown in the active language.
-                string nameLanguage = GetLanguageName(windowsLanguageCode, activeLanguageCode);
-                languageOptions[0].NativeName = texts[14] + " (" + nameLanguage + ")";
+                string windowsLanguageName = GetLanguageName(windowsLanguageCode, activeLanguageCode);
+                languageOptions[0].NativeName = texts[14] + " (" + windowsLanguageName + ")";
                 LanguageOption selectedLanguage = languageList == null ? null : languageList.SelectedItem as LanguageOption;
                 // With nothing selected in the list, the button falls back to the system-language
                 // entry.
@@ -709,7 +708,7 @@ internal sealed partial class MainWindow : System.Windows.Window
                 // restored.
                 if (gameSessionTrayMonitor == null)
                 {
-                    gameSessionTrayMonitor = new Timer { Interval = TimeSpan.FromSeconds(2) };
+                    gameSessionTrayMonitor = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
                     gameSessionTrayMonitor.Tick += delegate
                     {
                         if (hiddenToGameTray && !IsAnyManagedGameRunning())

@@ -44,7 +44,7 @@ internal sealed partial class MainWindow : Window
         truckRenameButton.Visibility = all || selected == null ? Visibility.Collapsed : Visibility.Visible;
         truckRemoveButton.Visibility = all || selected == null ? Visibility.Collapsed : Visibility.Visible;
 
-        List<string> banks = profileBankList(selected);
+        List<string> banks = GetBankList(selected);
         if (banks.Count == 0)
         {
             truckBankList.Children.Add(MakePageText(all ? "Tüm kamyonlarda varsayılan sesler kullanılıyor."
@@ -317,8 +317,8 @@ internal sealed partial class MainWindow : Window
                     return string.Equals(x.Id, selectedTruckId, StringComparison.OrdinalIgnoreCase);
                 });
                 // A bank already assigned to this truck is not added a second time.
-                if (!profileBankList(selected).Contains(current.File))
-                    profileBankList(selected).Add(current.File);
+                if (!GetBankList(selected).Contains(current.File))
+                    GetBankList(selected).Add(current.File);
                 SaveSoundPacks();
                 RenderTruckProfiles();
                 RenderTruckBanks();
@@ -331,8 +331,8 @@ internal sealed partial class MainWindow : Window
     {
         // Without a plugin data root there is nowhere to write, so the save is skipped without any
         // message.
-        string modsFolder = GetSoundPluginDataRoot();
-        if (string.IsNullOrWhiteSpace(modsFolder))
+        string dataRoot = GetSoundPluginDataRoot();
+        if (string.IsNullOrWhiteSpace(dataRoot))
             return;
         // Each bank is stored as a file name with an enabled flag taken from the matching disabled
         // list. Disabled names that are no longer in a bank list are not written.
@@ -369,18 +369,18 @@ internal sealed partial class MainWindow : Window
         try
         {
             string json = new JavaScriptSerializer().Serialize(config);
-            WriteSoundPackFile(Path.Combine(modsFolder, "sound_packs.json"), json);
+            WriteSoundPackFile(Path.Combine(dataRoot, "sound_packs.json"), json);
             // The same JSON is also written to the legacy root when one exists and differs from
             // the main root, ignoring case.
             string legacyRoot = GetLegacySoundPluginDataRoot();
             if (!string.IsNullOrWhiteSpace(legacyRoot)
-                && !string.Equals(modsFolder, legacyRoot, StringComparison.OrdinalIgnoreCase))
+                && !string.Equals(dataRoot, legacyRoot, StringComparison.OrdinalIgnoreCase))
             {
                 WriteSoundPackFile(Path.Combine(legacyRoot, "sound_packs.json"), json);
             }
             // The active path is updated, and the plugin told, only after every write has
             // succeeded. Any exception skips these steps and shows a toast.
-            activeSoundConfigPath = Path.Combine(modsFolder, "sound_packs.json");
+            activeSoundConfigPath = Path.Combine(dataRoot, "sound_packs.json");
             SyncSoundBanksToLegacyPlugin();
             NotifyPluginSoundConfigChanged();
         }
