@@ -140,7 +140,7 @@ internal sealed partial class MainWindow : Window {
                 }
             };
             finish.Start();
-        }), new object[0]), TaskScheduler.Default);
+        })), TaskScheduler.Default);
     }
 
     private void AddDetectedGame(string path, string id, string name, bool steam) {

@@ -112,7 +112,7 @@ internal sealed partial class MainWindow : Window
         stack.Children.Add(title);
         stack.Children.Add(value);
         stack.Children.Add(caption);
-        return new Border { Background = (Brush)System.Windows.Media.Brushes.Transparent, Padding = new Thickness(0, 0, 12, 0), Child = stack };
+        return new Border { Background = Brushes.Transparent, Padding = new Thickness(0, 0, 12, 0), Child = stack };
     }
 
     private void AddOverviewCategory(StackPanel host, string name)

@@ -16,9 +16,6 @@ using System.Windows.Media.Animation;
 
 internal sealed partial class MainWindow : Window
 {
-    // -----------------------------------------------------------------
-    // TRUCK BANKS
-    // -----------------------------------------------------------------
     void RenderTruckBanks()
     {
         if (truckBankList == null)

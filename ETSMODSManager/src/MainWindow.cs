@@ -79,7 +79,7 @@ internal sealed partial class MainWindow : Window {
     private readonly List<SoundBankInfo> soundBankEntries = new List<SoundBankInfo>();
     /// <summary>
     /// The collection expressions here and the target-typed new() below need a C# 12 compiler, even
-    /// though the project targets .NET Framework 4.5.
+    /// though the project targets .NET Framework 4.8.
     /// </summary>
     private readonly List<TruckSoundProfile> truckSoundProfiles = [];
     private readonly List<string> knownTruckIds = [];
