@@ -290,8 +290,8 @@ internal sealed partial class MainWindow : System.Windows.Window
                     {
                         gameId = atsRunning && !ets2Running ? "ats" : "eut2";
                         gameBinDirectory = GetRunningGameBinDirectory(gameId);
-                        bool pluginError;
-                        string pluginTruck = TryReadTruckFromInstalledPlugin(gameId, out pluginError);
+                        bool pluginConnected;
+                        string pluginTruck = TryReadTruckFromInstalledPlugin(gameId, out pluginConnected);
                         string telemetryTruck = TryReadTruckFromSharedMemory(ets2Running, atsRunning, out telemetrySessionActive);
                         string logVehicleId;
                         string logTruck = TryReadTruckFromPluginLog(gameId, gameBinDirectory, out logVehicleId);
@@ -305,7 +305,7 @@ internal sealed partial class MainWindow : System.Windows.Window
                         if (String.IsNullOrWhiteSpace(truckId)) truckId = logVehicleId;
                         if (String.IsNullOrWhiteSpace(truckName) && !String.IsNullOrWhiteSpace(truckId)) truckName = MakeTruckFriendlyName(truckId);
                         if (!String.IsNullOrWhiteSpace(truckName)) statusKey = "driving";
-                        else statusKey = pluginError || IsPluginInstalled(gameBinDirectory) ? "waiting" : "pluginMissing";
+                        else statusKey = pluginConnected || IsPluginInstalled(gameBinDirectory) ? "waiting" : "pluginMissing";
                     }
                 }
                 catch
