@@ -5,7 +5,7 @@
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
-    using global::System.Windows.Controls.Primitives;
+    using System.Windows.Controls.Primitives;
 
     internal sealed partial class MainWindow : System.Windows.Window
     {
@@ -132,8 +132,8 @@
                 Height = 28,
                 VerticalAlignment = VerticalAlignment.Center,
                 FocusVisualStyle = null,
-                Foreground = global::System.Windows.Media.Brushes.Transparent,
-                Background = global::System.Windows.Media.Brushes.Transparent,
+                Foreground = Brushes.Transparent,
+                Background = Brushes.Transparent,
                 IsMoveToPointEnabled = true,
                 Template = CreateFineSliderTemplate()
             };
@@ -192,7 +192,7 @@
 
         private static ControlTemplate CreateFineSliderThumbTemplate()
         {
-            var template = new ControlTemplate(typeof(global::System.Windows.Controls.Primitives.Thumb));
+            var template = new ControlTemplate(typeof(Thumb));
             var factory = new FrameworkElementFactory(typeof(Border));
             factory.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(246, 244, 248)));
             // A radius above half the 14-pixel size draws a circle.
